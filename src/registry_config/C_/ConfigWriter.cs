@@ -95,7 +95,7 @@ namespace ConfigExe
         private static void SetBool(RegistryKey key, string name, bool value = false)
         {
             if (key.GetValue(name) == null)
-                key.SetValue(name, value, RegistryValueKind.String);
+                key.SetValue(name, value.ToString(), RegistryValueKind.String);
         }
 
         /// <summary>Schreibt ein leeres Binary-Feld nur falls noch nicht vorhanden.</summary>
