@@ -19,7 +19,7 @@ namespace ConfigExe
             // Parent-Key anlegen (kein eigener Wert, nur Struktur)
             ExecuteOnSubKey(RegistryPaths.Base, force64: false, action: _ => { });
 
-            WinPosSet();
+            GuiSet();
             ClientsSet();
             LicenseSet();
             SmsProviderSet();
@@ -109,7 +109,7 @@ namespace ConfigExe
         // Konfiguration — Gui
         // ---------------------------------------------------------------
 
-        private static void WinPosSet()
+        private static void GuiSet()
         {
             ExecuteOnSubKey(RegistryPaths.Gui, force64: false, key =>
             {
