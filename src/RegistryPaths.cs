@@ -1,6 +1,3 @@
-using Microsoft.Win32;
-using System;
-
 namespace ConfigExe
 {
     /// <summary>
@@ -45,9 +42,6 @@ namespace ConfigExe
             License = Base + "\\License";
             SmsProvider = Base + "\\SmsProvider";
 
-            var isWow = OfficeDetector.IsWow6432;
-            var isC2R = OfficeDetector.IsClickToRun;
-
             AddinNormal = "SOFTWARE\\Microsoft\\Office\\Outlook\\Addins\\" + Product;
 
             ClickToRunCompany32 = "SOFTWARE\\Microsoft\\Office\\ClickToRun\\REGISTRY\\MACHINE\\Software\\Wow6432Node\\" + companyNoSlash;
@@ -58,7 +52,7 @@ namespace ConfigExe
             AddinC2R32 = "SOFTWARE\\Microsoft\\Office\\ClickToRun\\REGISTRY\\MACHINE\\Software\\Wow6432Node\\Microsoft\\Office\\Outlook\\Addins\\" + Product;
             AddinC2R64 = "SOFTWARE\\Microsoft\\Office\\ClickToRun\\REGISTRY\\MACHINE\\Software\\Microsoft\\Office\\Outlook\\Addins\\" + Product;
 
-            AddinC2R = isC2R ? (isWow ? AddinC2R32 : AddinC2R64) : null;
+            AddinC2R = OfficeDetector.IsClickToRun ? (OfficeDetector.IsWow6432 ? AddinC2R32 : AddinC2R64) : null;
         }
     }
 }
