@@ -57,7 +57,7 @@ namespace ConfigExe
             using (var root64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             using (var key = root64.OpenSubKey(subKey))
             {
-                if (key?.GetValue("Bitness")?.ToString() == "64") return false; // x64 → kein WOW6432
+                if (key?.GetValue("Bitness")?.ToString() == "x64") return false; // x64 → kein WOW6432
             }
 
             // Fallback: kein WOW6432
