@@ -25,7 +25,7 @@ internal class Program
     [STAThread]
     private static void Main(string[] args)
     {
-        // --show-restart-msg braucht kein Registry-Zugriff — separat behandeln.
+        // /show-restart-msg braucht kein Registry-Zugriff — separat behandeln.
         if (args != null)
         {
             foreach (var arg in args)
